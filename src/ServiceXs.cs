@@ -19,7 +19,7 @@ class ServiceXs {
 
 	int i = urlHostPort.LastIndexOf(":");
 
-	int port = int.Parse(urlHostPort.Substring(i+1, urlHostPort.LastIndexOf("/")-i-1));
+	int port = int.Parse(urlHostPort.Substring(i+1).Split('/')[0]);
 
 	XmlRpcServer xs = new XmlRpcServer(port);
 
@@ -137,7 +137,7 @@ public class Bib {
 
 	    for (int i = 1; i <= b; i++)
 
-		product*=a;
+		product = checked(product*a);
 
 	    return product;
 

@@ -10,28 +10,32 @@ using Xunit;
 // Starts ServiceXs through its own Main on a free port, then calls it as an XML-RPC client over HTTP.
 public class ServiceXsTests {
 
-	static readonly int port = Start();
+	static readonly int port = Start("/");
 	static readonly HttpClient client = new HttpClient();
 
-	static int Start() {
+	static int Start(string end) {
 		TcpListener free = new TcpListener(IPAddress.Loopback, 0);
 		free.Start();
 		int port = ((IPEndPoint)free.LocalEndpoint).Port;
 		free.Stop();
-		string[] args = { "http://localhost:"+port+"/", "Calc" };
+		string[] args = { "http://localhost:"+port+end, "Calc" };
 		new Thread(() => typeof(Bib).Assembly.EntryPoint.Invoke(null, new object[] { args })) { IsBackground = true }.Start();
 		return port;
 	}
 
 	// the answer's value, or "fault: " and its faultString
 	static string Call(string method, params string[] args) {
+		return CallAt(port, method, args);
+	}
+
+	static string CallAt(int at, string method, params string[] args) {
 		string body = "<?xml version=\"1.0\"?><methodCall><methodName>Calc."+method+"</methodName><params>";
 		foreach (string arg in args) body += "<param><value>"+arg+"</value></param>";
 		body += "</params></methodCall>";
 		string text = null;
 		for (int i = 0; text == null; i++) {
 			try {
-				text = client.PostAsync("http://localhost:"+port+"/", new StringContent(body, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+				text = client.PostAsync("http://localhost:"+at+"/", new StringContent(body, Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
 			}
 			catch (AggregateException) when (i < 50) {
 				Thread.Sleep(100);	// the server is still starting
@@ -50,6 +54,12 @@ public class ServiceXsTests {
 	}
 
 	[Fact]
+	public void StartsFromUrlWithoutTrailingSlash() {
+		int other = Start("");
+		Assert.Contains(":"+other+") ", CallAt(other, "ping"));
+	}
+
+	[Fact]
 	public void IntegerMethodsAndDivisionByZero() {
 		Assert.Equal("10", Call("add", "<int>7</int>", "<int>3</int>"));
 		Assert.Equal("4", Call("subtract", "<i4>7</i4>", "<i4>3</i4>"));
@@ -57,6 +67,7 @@ public class ServiceXsTests {
 		Assert.Equal("2", Call("divide", "<int>7</int>", "<int>3</int>"));
 		Assert.Equal("1", Call("mod", "<int>7</int>", "<int>3</int>"));
 		Assert.Equal("1024", Call("intPow", "<int>2</int>", "<int>10</int>"));
+		Assert.StartsWith("fault: intPow: depasire", Call("intPow", "<int>65536</int>", "<int>2</int>"));
 		Assert.StartsWith("fault: divide: Impartire la zero", Call("divide", "<int>1</int>", "<int>0</int>"));
 		Assert.StartsWith("fault: mod: Impartire la zero", Call("mod", "<int>1</int>", "<int>0</int>"));
 	}
