@@ -187,7 +187,7 @@ public class Bib {
 
 	string intCs = "0123456789";	// integers
 
-	string operands = intCs + ops + blanks + "()"; // valid chars
+	string validChars = intCs + ops + blanks + "()"; // valid chars
 
 						       // remove blanks, add starting digit after open parenthesis
 
@@ -195,7 +195,7 @@ public class Bib {
 
 	    ch = infBuilder[i];
 
-	    if (operands.IndexOf(ch) == -1) return infix + "\nERROR caracter interzis!\n";
+	    if (validChars.IndexOf(ch) == -1) return infix + "\nERROR caracter interzis!\n";
 
 	    if (blanks.IndexOf(ch) >= 0) infBuilder.Remove(i, 1); // remove blank
 
