@@ -50,11 +50,11 @@ namespace Nwc.XmlRpc {
 			int dot = name.LastIndexOf('.');
 			object handler = handlers[name.Substring(0, dot)];
 			MethodInfo method = handler.GetType().GetMethod(name.Substring(dot+1));
-			ParameterInfo[] types = method.GetParameters();
+			ParameterInfo[] parameters = method.GetParameters();
 			XmlNodeList values = doc.SelectNodes("/methodCall/params/param/value");
 			object[] args = new object[values.Count];
 			for (int i = 0; i < args.Length; i++)	// <int>, <i4>, <string> or bare text
-				args[i] = Convert.ChangeType((values[i].SelectSingleNode("*") ?? values[i]).InnerText, types[i].ParameterType);
+				args[i] = Convert.ChangeType((values[i].SelectSingleNode("*") ?? values[i]).InnerText, parameters[i].ParameterType);
 			return method.Invoke(handler, args);
 		}
 
